@@ -1,0 +1,7 @@
+namespace Evnovik.Tool.ApiServices
+{
+	public class CompanyData
+	{
+		public int OrganizationType { get; set; }
+	}	
+}

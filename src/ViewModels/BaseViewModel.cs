@@ -1,0 +1,13 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace Evnovik.Tool.ViewModels
+{
+    public class BaseViewModel : ObservableObject
+    {
+
+        public BaseViewModel()
+        {
+
+        }
+    }
+}
