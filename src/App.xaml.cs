@@ -38,7 +38,7 @@ public partial class App : Application
     {
         _host = Host.CreateDefaultBuilder()
                     .AddViewModels()
-                    .ConfigureServices(services =>
+                    .ConfigureServices((context, services) =>
                     {
 
                         services.AddSingleton<MainViewModel>();
@@ -52,7 +52,7 @@ public partial class App : Application
                         services.AddRefitClient<IWebEvnovikService>()
                         .ConfigureHttpClient(t =>
                         {
-                            t.BaseAddress = new Uri(WebEvnovikUri);
+                            t.BaseAddress = new Uri(context.Configuration["WebEvnovikUri"] ?? WebEvnovikUri);
 
                             // Clearing first means the server and organisation codes read from
                             // Helper appear exactly once each time the client is configured.
@@ -66,7 +66,7 @@ public partial class App : Application
                         {
                             // The panel client sends no default headers; only the base address is
                             // set.
-                            t.BaseAddress = new Uri(PanelEvnovikUri);
+                            t.BaseAddress = new Uri(context.Configuration["PanelEvnovikUri"] ?? PanelEvnovikUri);
                         });
 
                         services.AddSingleton<IPgService, PgService>();

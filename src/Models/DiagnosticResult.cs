@@ -24,9 +24,9 @@ namespace Evnovik.Tool.Models
 		public static DiagnosticResult CreateInfo(string category, string title)
 			=> new DiagnosticResult { Category = category, Title = title, Status = DiagnosticStatus.Info };
 
-		public DiagnosticResult AddDetail(string message, bool isRecommendation = false)
+		public DiagnosticResult AddDetail(string message, bool isBold = false)
 		{
-			Details.Add(new DiagnosticDetail { Message = message, IsRecommendation = isRecommendation });
+			Details.Add(new DiagnosticDetail { Message = message, IsRecommendation = isBold });
 			return this;
 		}
 	}

@@ -338,7 +338,12 @@ internal class DatabaseOperationViewModel : BaseDBViewModel
                 return response.Content;
             }
 
-            var errorMessage = await response.Error.GetContentAsAsync<ResponseResult>();
+            if (response.HasRequestError(out var requestError))
+            {
+                throw requestError.InnerException ?? requestError;
+            }
+
+            var errorMessage = response.HasResponseError(out var responseError) ? await responseError.GetContentAsAsync<ResponseResult>() : null;
             return errorMessage ?? new ResponseResult(false, $"Код ошибки:{response.StatusCode}");
         }
         catch (HttpRequestException)

@@ -120,8 +120,8 @@ public class DiagnosticViewModel : BaseViewModel
         {
             StatusMessage = $"Ошибка: {ex.Message}";
             Results.Add(DiagnosticResult.CreateError("Система", "Критическая ошибка")
-                .AddDetail(ex.Message, isHighlighted: false)
-                .AddDetail($"Запустите программу от имени администратора", isHighlighted: true));
+                .AddDetail(ex.Message, isBold: false)
+                .AddDetail($"Запустите программу от имени администратора", isBold: true));
             HasResults = true;
             ErrorCount++;
         }

@@ -1,0 +1,10 @@
+namespace Evnovik.Tool.Models
+{
+	public enum DiagnosticStatus
+	{
+		Success,
+		Warning,
+		Error,
+		Info
+	}
+}
