@@ -63,6 +63,9 @@ namespace Evnovik.Tool.Services
 					await command.ExecuteNonQueryAsync();
 				}
 
+				// The drop ended the pooled connections to the database: let none of them be reused.
+				NpgsqlConnection.ClearAllPools();
+
 				//create db
 				using (var command = connection.CreateCommand())
 				{
