@@ -16,8 +16,8 @@ namespace Microsoft.Web.Administration
 {
 	public enum ObjectState
 	{
-		Started = 1,
-		Stopped = 3
+		Started,
+		Stopped
 	}
 
 	public sealed class ServerManager : IDisposable
