@@ -5,6 +5,7 @@
  */
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Npgsql;
 
 namespace Evnovik.Tool.Services
@@ -30,11 +31,7 @@ namespace Evnovik.Tool.Services
 				CreateNoWindow = true
 			};
 			foreach (var argument in new[] { "--host", builder.Host, "--port", builder.Port.ToString(),
-				"--username", builder.Username, "--dbname", builder.Database })
-			{
-				startInfo.ArgumentList.Add(argument);
-			}
-			foreach (var argument in arguments)
+				"--username", builder.Username, "--dbname", builder.Database }.Concat(arguments))
 			{
 				startInfo.ArgumentList.Add(argument);
 			}
