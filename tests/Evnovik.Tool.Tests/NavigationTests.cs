@@ -51,7 +51,9 @@ public class NavigationTests
             .AddViewModels()
             .ConfigureServices(services =>
             {
-                services.AddSingleton(RestService.For<IPanelEvnovikService>(new HttpClient(_panel) { BaseAddress = new Uri("http://panel.test") }));
+                services.AddRefitClient<IPanelEvnovikService>()
+                    .ConfigureHttpClient(t => t.BaseAddress = new Uri("http://panel.test"))
+                    .ConfigurePrimaryHttpMessageHandler(() => _panel);
                 // The real home screen's tabs read the Windows registry, which Linux doesn't have.
                 services.AddTransient(_ => new HomeViewModel(null, null, null, null, null));
             })
