@@ -49,6 +49,17 @@ namespace Evnovik.Tool
 
                                                      """;
         /// <summary>
+        /// Removes the comments of orders from qualifying shifts through the same join.
+        /// </summary>
+        public static string TruncateOrderComments = """
+                                                        DELETE FROM "OrderComments" c
+                                                     USING "Orders" o, "WorkerShifts" ws
+                                                     WHERE c."OrderId" = o."Id"
+                                                       AND o."WorkerShiftId" = ws."Id"
+                                                       AND ws."Closed" != '0001-01-01 00:00:00'
+                                                       AND DATE(ws."Closed") <= :toDate;
+                                                     """;
+        /// <summary>
         /// Removes order debts through the same Orders-to-WorkerShifts join.
         /// </summary>
         public static string TruncateOrderDebts = """

@@ -51,7 +51,7 @@ namespace Evnovik.Tool.Helpers
 					var site = serverManager.Sites[siteName];
 					if (site != null)
 					{
-						return site.Applications["/"].VirtualDirectories["/"].PhysicalPath;
+						return Environment.ExpandEnvironmentVariables(site.Applications["/"].VirtualDirectories["/"].PhysicalPath);
 					}
 				}
 			}

@@ -166,6 +166,7 @@ namespace Evnovik.Tool.Services
 
                     var binding = evnovikSite.Bindings.FirstOrDefault();
                     var physicalPath = evnovikSite.Applications["/"]?.VirtualDirectories["/"]?.PhysicalPath;
+                    if (physicalPath != null) physicalPath = Environment.ExpandEnvironmentVariables(physicalPath);
                     var state = evnovikSite.State;
 
                     // Сохраняем для дальнейшей проверки appsettings.json

@@ -36,7 +36,8 @@ namespace Evnovik.Tool.Services
 				}
 			}
 
-			return path.Replace("data", "bin");
+			var index = path.LastIndexOf("data");
+			return index < 0 ? path : path.Remove(index, 4).Insert(index, "bin");
 		}
 
 		private string _password;

@@ -130,7 +130,10 @@ internal class DatabaseOperationViewModel : BaseDBViewModel
 
                 Dictionary<string, object> p = new Dictionary<string, object> { { "toDate", ToDate.Date } };
                 Logs.Add(LogEntry.CreateSuccess("Web evnovik success"));
-                await _pgService.TruncateTable(ConnectionString, "OrderComments");
+                if (await _pgService.ColumnExists(ConnectionString, "OrderComments", "OrderId"))
+                {
+                    await _pgService.ExecuteQuery(ConnectionString, TruncateScript.TruncateOrderComments, p);
+                }
 
 
                 await _pgService.ExecuteQuery(ConnectionString, "Delete from \"PrePayments\" where Date(\"CreatedAt\") <= @toDate", p);
@@ -187,46 +190,55 @@ internal class DatabaseOperationViewModel : BaseDBViewModel
                 return;
             }
 
-            var apiResponse = await SendRequest(async () => await _webEvnovikService.TruncateWarehouse(new TruncateWarehouseDto(_accountStore.Account.Id, _accountStore.Account.Name, IsGreenTelvidor)));
-            if (!apiResponse.Success)
+            try
             {
-                Logs.Add(LogEntry.CreateError(apiResponse.Error ?? ""));
-                IsBusy = false;
-                return;
+                var apiResponse = await SendRequest(async () => await _webEvnovikService.TruncateWarehouse(new TruncateWarehouseDto(_accountStore.Account.Id, _accountStore.Account.Name, IsGreenTelvidor)));
+                if (!apiResponse.Success)
+                {
+                    Logs.Add(LogEntry.CreateError(apiResponse.Error ?? ""));
+                    IsBusy = false;
+                    return;
+                }
+                Logs.Add(LogEntry.CreateSuccess("Web evnovik success"));
+
+                await _pgService.TruncateWarehouse(ConnectionString);
+                Logs.Add(LogEntry.CreateSuccess("Warehouses"));
+
+                await _pgService.TruncateTable(ConnectionString, "Incomes");
+                Logs.Add(LogEntry.CreateSuccess("Incomes"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "IngredientWriteoffs");
+                Logs.Add(LogEntry.CreateSuccess("IngredientWriteoffs"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "InventoryWriteoffs");
+                Logs.Add(LogEntry.CreateSuccess("InventoryWriteoffs"));
+
+
+
+                await _pgService.TruncateTable(ConnectionString, "IngredientSelfPrices");
+                Logs.Add(LogEntry.CreateSuccess("IngredientSelfPrices"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "Movements");
+                Logs.Add(LogEntry.CreateSuccess("Movements"));
+                await _pgService.TruncateTable(ConnectionString, "SemiProductCreationContainers");
+                Logs.Add(LogEntry.CreateSuccess("SemiProductCreationContainers"));
+
+
+                await _pgService.ExecuteQuery(ConnectionString, "update \"Products\" set \"SelfPrice\" =0;");
+                Logs.Add(LogEntry.CreateSuccess("Products self price set to 0"));
+                Logs.Add(LogEntry.CreateSuccess("Сброс склада завершен!"));
             }
-            Logs.Add(LogEntry.CreateSuccess("Web evnovik success"));
-
-            await _pgService.TruncateWarehouse(ConnectionString);
-            Logs.Add(LogEntry.CreateSuccess("Warehouses"));
-
-            await _pgService.TruncateTable(ConnectionString, "Incomes");
-            Logs.Add(LogEntry.CreateSuccess("Incomes"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "IngredientWriteoffs");
-            Logs.Add(LogEntry.CreateSuccess("IngredientWriteoffs"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "InventoryWriteoffs");
-            Logs.Add(LogEntry.CreateSuccess("InventoryWriteoffs"));
-
-
-
-            await _pgService.TruncateTable(ConnectionString, "IngredientSelfPrices");
-            Logs.Add(LogEntry.CreateSuccess("IngredientSelfPrices"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "Movements");
-            Logs.Add(LogEntry.CreateSuccess("Movements"));
-            await _pgService.TruncateTable(ConnectionString, "SemiProductCreationContainers");
-            Logs.Add(LogEntry.CreateSuccess("SemiProductCreationContainers"));
-
-
-            await _pgService.ExecuteQuery(ConnectionString, "update \"Products\" set \"SelfPrice\" =0;");
-            Logs.Add(LogEntry.CreateSuccess("Products self price set to 0"));
-            Logs.Add(LogEntry.CreateSuccess("Сброс склада завершен!"));
-
-            IsBusy = false;
+            catch (Exception ex)
+            {
+                Logs.Add(LogEntry.CreateError(ex.ToString()));
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 
@@ -244,82 +256,90 @@ internal class DatabaseOperationViewModel : BaseDBViewModel
                 return;
             }
 
-            var apiResponse = await SendRequest(async () => await _webEvnovikService.TruncateAll(new TruncateAllDto(_accountStore.Account.Id, _accountStore.Account.Name, IsGreenTelvidor)));
-            if (!apiResponse.Success)
+            try
             {
-                Logs.Add(LogEntry.CreateError(apiResponse.Error ?? ""));
-                IsBusy = false;
-                return;
+                var apiResponse = await SendRequest(async () => await _webEvnovikService.TruncateAll(new TruncateAllDto(_accountStore.Account.Id, _accountStore.Account.Name, IsGreenTelvidor)));
+                if (!apiResponse.Success)
+                {
+                    Logs.Add(LogEntry.CreateError(apiResponse.Error ?? ""));
+                    IsBusy = false;
+                    return;
+                }
+                Logs.Add(LogEntry.CreateSuccess("Web evnovik success"));
+
+                await _pgService.TruncateWarehouse(ConnectionString);
+                Logs.Add(LogEntry.CreateSuccess("Warehouses"));
+
+                await _pgService.TruncateTable(ConnectionString, "Incomes");
+                Logs.Add(LogEntry.CreateSuccess("Incomes"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "IngredientWriteoffs");
+                Logs.Add(LogEntry.CreateSuccess("IngredientWriteoffs"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "InventoryWriteoffs");
+                Logs.Add(LogEntry.CreateSuccess("InventoryWriteoffs"));
+
+
+
+                await _pgService.TruncateTable(ConnectionString, "IngredientSelfPrices");
+                Logs.Add(LogEntry.CreateSuccess("IngredientSelfPrices"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "Movements");
+                Logs.Add(LogEntry.CreateSuccess("Movements"));
+                await _pgService.TruncateTable(ConnectionString, "SemiProductCreationContainers");
+                Logs.Add(LogEntry.CreateSuccess("SemiProductCreationContainers"));
+
+                await _pgService.TruncateTable(ConnectionString, "AccountTransactionHistories");
+                await _pgService.TruncateTable(ConnectionString, "AccountTransactions");
+                Logs.Add(LogEntry.CreateSuccess("AccountTransactions"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "WorkerShifts");
+                Logs.Add(LogEntry.CreateSuccess("WorkerShifts"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "PreOrders");
+                Logs.Add(LogEntry.CreateSuccess("PreOrders"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "OrderItems");
+                Logs.Add(LogEntry.CreateSuccess("OrderItems"));
+
+                await _pgService.TruncateTable(ConnectionString, "Orders");
+                Logs.Add(LogEntry.CreateSuccess("Orders"));
+
+                await _pgService.ExecuteQuery(ConnectionString, "update \"Accounts\" set \"Balance\" = 0;");
+                Logs.Add(LogEntry.CreateSuccess("Accounts"));
+
+
+
+                await _pgService.TruncateTable(ConnectionString, "ProductCategories");
+                Logs.Add(LogEntry.CreateSuccess("ProductCategories"));
+
+
+                await _pgService.TruncateTable(ConnectionString, "Ingredients");
+                Logs.Add(LogEntry.CreateSuccess("Ingredients"));
+
+                await _pgService.TruncateTable(ConnectionString, "IngredientCategories");
+                Logs.Add(LogEntry.CreateSuccess("IngredientCategories"));
+
+                await _pgService.TruncateTable(ConnectionString, "UnitTypes");
+                Logs.Add(LogEntry.CreateSuccess("UnitTypes"));
+
+                await _pgService.TruncateTable(ConnectionString, "Halls");
+                Logs.Add(LogEntry.CreateSuccess("Hall"));
             }
-            Logs.Add(LogEntry.CreateSuccess("Web evnovik success"));
-
-            await _pgService.TruncateWarehouse(ConnectionString);
-            Logs.Add(LogEntry.CreateSuccess("Warehouses"));
-
-            await _pgService.TruncateTable(ConnectionString, "Incomes");
-            Logs.Add(LogEntry.CreateSuccess("Incomes"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "IngredientWriteoffs");
-            Logs.Add(LogEntry.CreateSuccess("IngredientWriteoffs"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "InventoryWriteoffs");
-            Logs.Add(LogEntry.CreateSuccess("InventoryWriteoffs"));
-
-
-
-            await _pgService.TruncateTable(ConnectionString, "IngredientSelfPrices");
-            Logs.Add(LogEntry.CreateSuccess("IngredientSelfPrices"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "Movements");
-            Logs.Add(LogEntry.CreateSuccess("Movements"));
-            await _pgService.TruncateTable(ConnectionString, "SemiProductCreationContainers");
-            Logs.Add(LogEntry.CreateSuccess("SemiProductCreationContainers"));
-
-            await _pgService.TruncateTable(ConnectionString, "AccountTransactionHistories");
-            await _pgService.TruncateTable(ConnectionString, "AccountTransactions");
-            Logs.Add(LogEntry.CreateSuccess("AccountTransactions"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "WorkerShifts");
-            Logs.Add(LogEntry.CreateSuccess("WorkerShifts"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "PreOrders");
-            Logs.Add(LogEntry.CreateSuccess("PreOrders"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "OrderItems");
-            Logs.Add(LogEntry.CreateSuccess("OrderItems"));
-
-            await _pgService.TruncateTable(ConnectionString, "Orders");
-            Logs.Add(LogEntry.CreateSuccess("Orders"));
-
-            await _pgService.ExecuteQuery(ConnectionString, "update \"Accounts\" set \"Balance\" = 0;");
-            Logs.Add(LogEntry.CreateSuccess("Accounts"));
-
-
-
-            await _pgService.TruncateTable(ConnectionString, "ProductCategories");
-            Logs.Add(LogEntry.CreateSuccess("ProductCategories"));
-
-
-            await _pgService.TruncateTable(ConnectionString, "Ingredients");
-            Logs.Add(LogEntry.CreateSuccess("Ingredients"));
-
-            await _pgService.TruncateTable(ConnectionString, "IngredientCategories");
-            Logs.Add(LogEntry.CreateSuccess("IngredientCategories"));
-
-            await _pgService.TruncateTable(ConnectionString, "UnitTypes");
-            Logs.Add(LogEntry.CreateSuccess("UnitTypes"));
-
-            await _pgService.TruncateTable(ConnectionString, "Halls");
-            Logs.Add(LogEntry.CreateSuccess("Hall"));
-
-
-            IsBusy = false;
+            catch (Exception ex)
+            {
+                Logs.Add(LogEntry.CreateError(ex.ToString()));
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 

@@ -22,7 +22,7 @@ public class ClearingTests
             CREATE TABLE "OrderItems" ("Id" int PRIMARY KEY, "OrderId" int REFERENCES "Orders");
             CREATE TABLE "OrderOutComes" ("Id" int PRIMARY KEY, "OrderId" int REFERENCES "Orders");
             CREATE TABLE "PreOrders" ("Id" int PRIMARY KEY, "OrderId" int REFERENCES "Orders");
-            CREATE TABLE "OrderComments" ("Id" int PRIMARY KEY);
+            CREATE TABLE "OrderComments" ("Id" int PRIMARY KEY, "OrderId" int REFERENCES "Orders");
             CREATE TABLE "PrePayments" ("Id" int PRIMARY KEY, "CreatedAt" timestamp);
             CREATE TABLE "AccountTransactions" ("Id" int PRIMARY KEY, "CreatedAt" timestamp
                 {(transactionsHaveShift ? ", \"WorkerShiftId\" int REFERENCES \"WorkerShifts\"" : "")});
@@ -34,7 +34,7 @@ public class ClearingTests
             INSERT INTO "OrderItems" VALUES (1, 1), (2, 2), (3, 3);
             INSERT INTO "OrderOutComes" VALUES (1, 1), (2, 2), (3, 3);
             INSERT INTO "PreOrders" VALUES (1, 1), (2, 2), (3, 3);
-            INSERT INTO "OrderComments" VALUES (1), (2);
+            INSERT INTO "OrderComments" VALUES (1, 1), (2, 2), (3, 3);
             INSERT INTO "PrePayments" VALUES (1, '2026-03-10 12:00'), (2, '2026-03-11 12:00');
             INSERT INTO "AccountTransactions" VALUES (1, '2026-03-10 12:00'{(transactionsHaveShift ? ", 1" : "")}),
                 (2, '2026-03-11 12:00'{(transactionsHaveShift ? ", 2" : "")}), (3, '2026-03-12 12:00'{(transactionsHaveShift ? ", 3" : "")});
@@ -43,7 +43,8 @@ public class ClearingTests
             """);
         var p = new Dictionary<string, object> { { "toDate", new DateTime(2026, 3, 10) } };
 
-        await _pgService.TruncateTable(cs, "OrderComments");
+        Assert.True(await _pgService.ColumnExists(cs, "OrderComments", "OrderId"));
+        await _pgService.ExecuteQuery(cs, TruncateScript.TruncateOrderComments, p);
         await _pgService.ExecuteQuery(cs, "Delete from \"PrePayments\" where Date(\"CreatedAt\") <= @toDate", p);
         Assert.Equal(transactionsHaveShift, await _pgService.ColumnExists(cs, "AccountTransactions", "WorkerShiftId"));
         if (transactionsHaveShift)
@@ -63,12 +64,11 @@ public class ClearingTests
         await _pgService.ExecuteQuery(cs, TruncateScript.TruncateWorkerShifts, p);
         await _pgService.ExecuteQuery(cs, "update \"Accounts\" set \"Balance\" = 0;");
 
-        foreach (var table in new[] { "WorkerShifts", "Orders", "OrderItems", "OrderOutComes", "PreOrders", "AccountTransactions", "AccountTransactionHistories" })
+        foreach (var table in new[] { "WorkerShifts", "Orders", "OrderComments", "OrderItems", "OrderOutComes", "PreOrders", "AccountTransactions", "AccountTransactionHistories" })
         {
             Assert.Equal("2,3", await TestDatabase.IdsAsync(cs, table));
         }
         Assert.Equal("2", await TestDatabase.IdsAsync(cs, "PrePayments"));
-        Assert.Equal("", await TestDatabase.IdsAsync(cs, "OrderComments"));
         Assert.Equal(0m, await TestDatabase.ScalarAsync(cs, "SELECT \"Balance\" FROM \"Accounts\""));
     }
 
