@@ -36,7 +36,7 @@ namespace Evnovik.Tool.Services
 				}
 			}
 
-			var index = path.LastIndexOf("data");
+			var index = path.LastIndexOf("data", StringComparison.Ordinal);
 			return index < 0 ? path : path.Remove(index, 4).Insert(index, "bin");
 		}
 
