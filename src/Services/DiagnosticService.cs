@@ -40,8 +40,7 @@ namespace Evnovik.Tool.Services
             results.Add(CheckRegistry());
 
             // 1.5 Проверяем IIS
-            var iisResult = CheckIIS();
-            results.Add(iisResult);
+            results.Add(CheckIIS());
 
             // 2. Проверяем службы
             results.Add(CheckWindowsService());
@@ -49,8 +48,7 @@ namespace Evnovik.Tool.Services
             // 3. Проверяем appsettings (если нашли сайт в IIS)
             if (!string.IsNullOrEmpty(_detectedServerPath))
             {
-                var appSettingsResult = CheckAppSettings(_detectedServerPath);
-                results.Add(appSettingsResult);
+                results.Add(CheckAppSettings(_detectedServerPath));
             }
 
             // 4. Проверяем PostgreSQL (с connection string если есть)
@@ -318,13 +316,11 @@ namespace Evnovik.Tool.Services
                     version = await GetPostgreSQLVersionAsync(connectionString);
                 }
 
-                var result = DiagnosticResult.CreateSuccess(POSTGRES_CATEGORY, version != null ? $"PostgreSQL {version}" : "PostgreSQL")
+                return DiagnosticResult.CreateSuccess(POSTGRES_CATEGORY, version != null ? $"PostgreSQL {version}" : "PostgreSQL")
                     .AddDetail($"Служба: {pgService?.DisplayName}", isBold: false)
                     .AddDetail($"Статус: Запущена", isBold: false)
                     .AddDetail($"Хост: {host}", isBold: false)
                     .AddDetail($"Порт: {port} (доступен)", isBold: false);
-
-                return result;
             }
             catch (Exception ex)
             {
@@ -504,7 +500,7 @@ namespace Evnovik.Tool.Services
                 result.AddDetail(ex.Message, isBold: false);
                 
                 // Проверяем внутреннюю ошибку
-                if (ex.InnerException is SocketException socketEx)
+                if (ex.InnerException is SocketException)
                 {
                     result.AddDetail($"PostgreSQL недоступен по адресу {builder.Host}:{builder.Port}", isBold: true);
                     result.AddDetail("Проверьте что порт указан верно в appsettings.json", isBold: true);

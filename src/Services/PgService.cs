@@ -171,9 +171,7 @@ END $$;
 			cmd.Parameters.AddWithValue("tableName", tableName);
 			cmd.Parameters.AddWithValue("columnName", columnName);
 
-			var x = await cmd.ExecuteScalarAsync();
-
-			return x is bool exists && exists;
+			return await cmd.ExecuteScalarAsync() is bool exists && exists;
 		}
 	}	
 }

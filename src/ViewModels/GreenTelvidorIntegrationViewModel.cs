@@ -41,7 +41,7 @@ public class GreenTelvidorIntegrationViewModel : BaseDBViewModel
         try
         {
             var lastId = await _service.GetLastMigrationId(ConnectionString);
-            System.Windows.Application.Current.Dispatcher.Invoke((System.Action)(() => LastMigrationId = lastId));
+            System.Windows.Application.Current.Dispatcher.Invoke(() => LastMigrationId = lastId);
         }
         catch (Exception ex)
         {
