@@ -260,7 +260,7 @@ namespace Evnovik.Tool.Services
             try
             {
                 // Парсим порт из connection string
-                int port = 5432;
+                int port = NpgsqlConnection.DefaultPort;
                 string host = "localhost";
                 
                 if (!string.IsNullOrEmpty(connectionString))
