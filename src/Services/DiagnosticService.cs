@@ -36,25 +36,25 @@ namespace Evnovik.Tool.Services
         {
             var results = new List<DiagnosticResult>();
 
-            // 1. Проверяем реестр (fallback информация)
+            // Проверяем реестр (fallback информация)
             results.Add(CheckRegistry());
 
-            // 1.5 Проверяем IIS
+            // Проверяем IIS
             results.Add(CheckIIS());
 
-            // 2. Проверяем службы
+            // Проверяем службы
             results.Add(CheckWindowsService());
 
-            // 3. Проверяем appsettings (если нашли сайт в IIS)
+            // Проверяем appsettings (если нашли сайт в IIS)
             if (!string.IsNullOrEmpty(_detectedServerPath))
             {
                 results.Add(CheckAppSettings(_detectedServerPath));
             }
 
-            // 4. Проверяем PostgreSQL (с connection string если есть)
+            // Проверяем PostgreSQL (с connection string если есть)
             results.Add(await CheckPostgreSQLAsync(_detectedConnectionString));
 
-            // 5. Если нашли connection string - проверяем подключение к БД
+            // Если нашли connection string - проверяем подключение к БД
             if (!string.IsNullOrEmpty(_detectedConnectionString))
             {
                 results.Add(await CheckDatabaseConnectionAsync(_detectedConnectionString));
